@@ -147,6 +147,7 @@ namespace ZENRATEC.NASInfo
 
                             xmlControllerList.ReadToNextSibling("Name");
                             controller.Name = xmlControllerList.ReadString();
+                            nas.HostName = nas.HostName ?? controller.Name;
 
                             controller.PortList = new List<NasPort>();
 
@@ -247,6 +248,7 @@ namespace ZENRATEC.NASInfo
 
                             xmlControllerList.ReadToNextSibling("Name");
                             controller.Name = xmlControllerList.ReadString();
+                            nas.HostName = nas.HostName ?? controller.Name;
 
                             controller.PortList = new List<NasPort>();
 
@@ -1413,7 +1415,7 @@ namespace ZENRATEC.NASInfo
         public int Broadcast(byte[] buff, ref List<SearchConfig> resultlist)
         {
             Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            IPEndPoint iep1 = new IPEndPoint(IPAddress.Broadcast, 8097);//發送決定不用回應的廣播
+            IPEndPoint iep1 = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("NAS_DISCOVERY_ADDRESS") ?? IPAddress.Broadcast.ToString()), 8097);//發送決定不用回應的廣播
             sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
             sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
@@ -1560,7 +1562,7 @@ namespace ZENRATEC.NASInfo
 
             Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             IPEndPoint brdep = new IPEndPoint(IPAddress.Parse(ipAddress), 8097);//接收TS-x69or以下回應的獨佔IP
-            IPEndPoint iep1 = new IPEndPoint(IPAddress.Broadcast, 8097);//接收TS-x69or以下回應的獨佔IP
+            IPEndPoint iep1 = new IPEndPoint(IPAddress.Parse(Environment.GetEnvironmentVariable("NAS_DISCOVERY_ADDRESS") ?? IPAddress.Broadcast.ToString()), 8097);//接收TS-x69or以下回應的獨佔IP
             sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
             
             sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
