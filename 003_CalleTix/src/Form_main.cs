@@ -543,7 +543,7 @@ namespace CalleTix
                         foreach (NasUtil.NasController cont in registeredNas.ControllerList)
                         {
                             sn = sn == "" ? n.SerialNumber : sn + "," + n.SerialNumber;
-                            if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.Dual)
+                            if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.ES)
                             {
                                 if ((cont.PortList[0].IsMaster) || (cont.PortList[1].IsMaster) || (cont.PortList[2].IsMaster))
                                 {
@@ -557,16 +557,16 @@ namespace CalleTix
                                     isMaster = false;
                                 }
                             }
-                            else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.Single)
+                            else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.TS)
                             {
                                 hori_ip = cont.Name;
                             }
 
                             foreach (NasUtil.NasPort p in cont.PortList)
                             {
-                                if ((p.IsMaster == false) && (p.Status == NasUtil.NasPortStatus.Up) && (p.IPv4 != null))
+                                if ((p.IsMaster == false) && (p.Status == NasUtil.NasPortStatus.Online) && (p.IPv4 != null))
                                 {
-                                    if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.Dual)
+                                    if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.ES)
                                     {
                                         if (isMaster)
                                         {
@@ -577,7 +577,7 @@ namespace CalleTix
                                             hori_ip2 = hori_ip2 == "" ? p.IPv4 : hori_ip2 + Environment.NewLine + p.IPv4;
                                         }
                                     }
-                                    else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.Single)
+                                    else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.TS)
                                     {
                                         hori_ip1 = hori_ip1 == "" ? p.IPv4 : hori_ip1 + Environment.NewLine + p.IPv4;
                                     }
@@ -586,12 +586,12 @@ namespace CalleTix
                             }
 
                         }
-                        if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.Dual)
+                        if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.ES)
                         {
                             nas_name = vert_ip1 + Environment.NewLine + Environment.NewLine + vert_ip2;
                             hori_ip = vert_ip + Environment.NewLine + hori_ip2;
                         }
-                        else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.Single)
+                        else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.TS)
                         {
                             nas_name = hori_ip;
                             hori_ip = hori_ip1;
