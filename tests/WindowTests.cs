@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CalleTix;
@@ -141,6 +142,83 @@ namespace ZENRATEC.Tests
                 Window.Closed(dialog);
                 Assert.Equal(new[] { "ESNAS-A|ES1640dc|127.0.0.21|8080|Not using|2.0.0|OK" }, window.CheckedRows());
                 Assert.Contains("<Port>8080</Port>", Window.ListAll);
+            }
+        }
+
+        [Fact]
+        public void RefreshReadsTheListFilesAgain()
+        {
+            using (new NasStub())
+            using (var window = new Window("WindowList.xml"))
+            {
+                Assert.Equal(5, window.CheckedRows().Length);
+                foreach (var name in new[] { "NASInfoListAll.xml", "NASInfoList.xml" })
+                    System.IO.File.Copy(System.IO.Path.Combine(ConsoleFolder.Built, "data", "NASInfoList.xml"), System.IO.Path.Combine(Application.StartupPath, name), true);
+                window.On(() => window.Control<Button>("button_refresh").PerformClick());
+                Assert.Equal(new[] { "TSNAS|TS-453A|127.0.0.11|8080|Not using|4.3.0|OK", "ESNAS-A|ES1640dc|127.0.0.22|443|Using|2.0.0|OK" }, window.CheckedRows());
+            }
+        }
+
+        [Fact]
+        public void CopyDataMessageOpensTheDialogInReceiveMode()
+        {
+            using (var window = new Window())
+            {
+                System.Action<string> send = address =>
+                {
+                    var data = new Form_main.COPYDATASTRUCT { lpData = Marshal.StringToHGlobalAnsi(address), cbData = address.Length + 1 };
+                    System.IntPtr pointer = Marshal.AllocHGlobal(Marshal.SizeOf(data));
+                    Marshal.StructureToPtr(data, pointer, false);
+                    var message = Message.Create(window.Form.Handle, Form_main.WM_COPYDATA, (System.IntPtr)77, pointer);
+                    window.Post(() => window.Call(window.Form, "WndProc", message));
+                };
+                send("127.0.0.11");
+                var dialog = Window.Open<form_credentials>();
+                var ip = window.Control<TextBox>(dialog, "textBox_ip");
+                Window.Wait(() => window.On(() => ip.Text) == "127.0.0.11" ? "" : null);
+                Assert.Equal("", window.On(() => window.Control<TextBox>(dialog, "textBox_port").Text));
+                send("127.0.0.12");
+                Window.Wait(() => window.On(() => ip.Text) == "127.0.0.12" ? "" : null);
+                Assert.Single(Application.OpenForms.OfType<form_credentials>());
+            }
+        }
+
+        [Fact]
+        public void CredentialsDialogRefusesWhatItCannotRegister()
+        {
+            using (new NasStub())
+            using (var window = new Window("NASInfoList.xml"))
+            {
+                window.CheckedRows();
+                string before = Window.ListAll;
+                window.Post(() => window.Call(window.Form, "button_add_Click", null, System.EventArgs.Empty));
+                window.Answer(Global.errorIPFormat);
+                window.On(() => { window.Control<TextBox>("textBox_ip").Text = "127.0.0.12"; });
+                window.Post(() => window.Control<Button>("button_add").PerformClick());
+                var dialog = Window.Open<form_credentials>();
+                foreach (var refused in new[]
+                {
+                    new[] { "", "8080", "admin", "admin", Global.enterIP },
+                    new[] { "127.0.0", "8080", "admin", "admin", Global.errorIPFormat },
+                    new[] { "127.0.0.12", "", "admin", "admin", Global.enterPORT },
+                    new[] { "127.0.0.12", "65536", "admin", "admin", Global.errorPortFormat },
+                    new[] { "127.0.0.12", "8080", "", "admin", Global.enterUserName },
+                    new[] { "127.0.0.12", "8080", "admin", "wrong", Global.authError },
+                    new[] { "127.0.0.99", "8080", "admin", "admin", Global.connectionERROR },
+                    new[] { "127.0.0.22", "8080", "admin", "esadmin", Global.registerServicePort },
+                    new[] { "127.0.0.31", "8080", "admin", "admin", Global.firmwareNotSupport },
+                })
+                {
+                    Submit(window, dialog, refused[0], refused[1], refused[2], refused[3]);
+                    window.Answer(refused[4]);
+                }
+                Submit(window, dialog, "127.0.0.12", "8080", "admin", "admin");
+                window.Answer(Global.NASExist, DialogResult.No);
+                Submit(window, dialog, "127.0.0.12", "8080", "admin", "admin");
+                window.Answer(Global.NASExist, DialogResult.Yes);
+                window.Answer(Global.bISCSIService, DialogResult.Cancel);
+                Assert.Equal(before, Window.ListAll);
+                Assert.Contains(dialog, Application.OpenForms.Cast<Form>());
             }
         }
     }
