@@ -141,6 +141,7 @@ namespace ZENRATEC.Tests
                 window.Answer(Global.bISCSIService);
                 Window.Closed(dialog);
                 Assert.Equal(new[] { "ESNAS-A|ES1640dc|127.0.0.21|8080|Not using|2.0.0|OK" }, window.CheckedRows());
+                Assert.Equal("Q123ES000A,Q123ES000B", window.On(() => window.Grid.Rows[0].Cells[9].Value));
                 Assert.Contains("<Port>8080</Port>", Window.ListAll);
             }
         }
@@ -152,9 +153,13 @@ namespace ZENRATEC.Tests
             using (var window = new Window("WindowList.xml"))
             {
                 Assert.Equal(5, window.CheckedRows().Length);
+                // each status check saves the lists as it ends: Refresh is enabled again once all of its checks have ended
+                var refresh = window.Control<Button>("button_refresh");
+                window.On(() => refresh.PerformClick());
+                Window.Wait(() => window.On(() => refresh.Enabled) ? "" : null);
                 foreach (var name in new[] { "NASInfoListAll.xml", "NASInfoList.xml" })
                     System.IO.File.Copy(System.IO.Path.Combine(ConsoleFolder.Built, "data", "NASInfoList.xml"), System.IO.Path.Combine(Application.StartupPath, name), true);
-                window.On(() => window.Control<Button>("button_refresh").PerformClick());
+                window.On(() => refresh.PerformClick());
                 Assert.Equal(new[] { "TSNAS|TS-453A|127.0.0.11|8080|Not using|4.3.0|OK", "ESNAS-A|ES1640dc|127.0.0.22|443|Using|2.0.0|OK" }, window.CheckedRows());
             }
         }

@@ -317,7 +317,7 @@ namespace CalleTix
                 {
                     if (dataGridView_NASAdded.Rows[list].Cells["colSn"].Value.ToString().IndexOf(c.SerialNumber) > -1)
                     {
-                        dataGridView_NASAdded.Rows[list].DefaultCellStyle.ForeColor = System.Drawing.Color.Black;
+                        Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].DefaultCellStyle.ForeColor = System.Drawing.Color.Black));
                         //connection test
                         int usingSSL = dataGridView_NASAdded.Rows[list].Cells["colSSL"].Value.ToString() == Global.sslUsing ? 1 : 0;
                         string status = checknasUtil.GetNasSysInfo(ref nas, Global.CGI_TIMEOUT, usingSSL);
@@ -325,11 +325,11 @@ namespace CalleTix
                         {
                             if (checknasUtil.ERROR_auth != "")
                             {
-                                dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = checknasUtil.ERROR_auth;
+                                Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = checknasUtil.ERROR_auth));
                             }
                             else
                             {
-                                dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.connectionERROR;
+                                Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.connectionERROR));
                             }
                             return;
                         }
@@ -337,17 +337,17 @@ namespace CalleTix
                         string checkIP = checknasUtil.GetIPType(ref nas, Global.CGI_TIMEOUT, usingSSL);
                         if (checkIP != "static")
                         {
-                            dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.notFixedIP;
+                            Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.notFixedIP));
                             return;
                         }
                         //check firmware
                         if (nasUtil.CheckFirmware(nas.ModelName, nas.Firmware))
                         {
-                            dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.connectionOK;
+                            Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.connectionOK));
                         }
                         else
                         {
-                            dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.firmwareNotSupport;
+                            Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells["colStatus"].Value = Global.firmwareNotSupport));
                             return;
                         }
 
@@ -355,7 +355,7 @@ namespace CalleTix
                         //if model is not supported ,updata it 
                         if (!nasUtil.CheckSupportNAS(nas.ModelName))
                         {
-                                dataGridView_NASAdded.Rows[list].Cells["colModel"].Value = Global.modelNotSupport;
+                                Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells["colModel"].Value = Global.modelNotSupport));
 
                             return;
                         }
@@ -363,14 +363,14 @@ namespace CalleTix
                         {
                             return;
                         }
-                        dataGridView_NASAdded.Rows[list].Cells[5].Value = nas.Firmware;
+                        Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells[5].Value = nas.Firmware));
                             //update NASName and IP
                             string ans_name = "";
                         string hori_ip = "";
                         string vert_ip = "";
                         nasUtil.GetDisplayInfo(nas, ref vert_ip, ref ans_name, ref hori_ip);
-                            dataGridView_NASAdded.Rows[list].Cells[0].Value = ans_name;
-                            dataGridView_NASAdded.Rows[list].Cells[2].Value = hori_ip;
+                            Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells[0].Value = ans_name));
+                            Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells[2].Value = hori_ip));
                         lock (thisLock)
                             {
                                 nasUtil.SaveNasToNasInfoListAll(nasUtil.nasList);
@@ -489,7 +489,14 @@ namespace CalleTix
             {
                 TT.Join();
             }
-            this.button_refresh.Enabled = true;
+            try
+            {
+                Invoke((MethodInvoker)(() => this.button_refresh.Enabled = true));
+            }
+            catch (InvalidOperationException)
+            {
+                // the window has closed meanwhile
+            }
         }
 
         public void updateAddListViewAddedNAS(NasUtil.Nas registeredNas)
@@ -542,7 +549,7 @@ namespace CalleTix
                         bool isMaster = false;
                         foreach (NasUtil.NasController cont in registeredNas.ControllerList)
                         {
-                            sn = sn == "" ? n.SerialNumber : sn + "," + n.SerialNumber;
+                            sn = sn == "" ? cont.SerialNumber : sn + "," + cont.SerialNumber;
                             if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.ES)
                             {
                                 if ((cont.PortList[0].IsMaster) || (cont.PortList[1].IsMaster) || (cont.PortList[2].IsMaster))
@@ -679,6 +686,10 @@ namespace CalleTix
             catch
             {
                 return "Service not exist";
+            }
+            finally
+            {
+                ctl.Dispose();
             }
 
 
