@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace ZENRATEC.Tests
@@ -61,10 +64,17 @@ namespace ZENRATEC.Tests
         {
             using (var console = new ConsoleFolder(seeded: true))
             {
+                // only TSNAS is authorised: ESNAS stays out of NASInfoList.xml
+                var authorised = XDocument.Parse(console.List);
+                authorised.Descendants("Nas").Last().Remove();
+                authorised.Save(Path.Combine(console.Dir, "NASInfoList.xml"));
+                Assert.Equal("Modify OK!", console.Run("m", "-ip", "127.0.0.21", "-u", "root").Trim());
                 Assert.Equal("Modify OK!", console.Run("m", "-ip", "127.0.0.11", "-p", "9090", "-https", "TRUE").Trim());
                 Assert.Equal("IP = 127.0.0.11\nModel Name = TS-453A\nNAS Name = TSNAS\nUser Name = admin\nPort = 9090\nHTTPSEnable = True",
                     console.Run("i", "-ip", "127.0.0.11").Trim());
                 Assert.Contains("<Port>9090</Port>", console.List);
+                Assert.DoesNotContain("127.0.0.21", console.List);
+                Assert.Contains("<Username><![CDATA[root]]></Username>", console.ListAll);
                 Assert.Contains("<Password><![CDATA[OyEjOy8=]]></Password>", console.ListAll);
             }
         }

@@ -565,7 +565,12 @@ namespace ZENRATEC.NASRegisterConsole
 
                 /* 5:Save data to file */
                 testnas.SaveNasToNasInfoListAll(testnas.nasList);
-                testnas.SaveNasToNasInfoList(testnas.nasList);
+                int authRet = testnas.CheckNASConfigList(testnas.authNASList, nasSource.MasterIP);
+                if (authRet >= 0)
+                {
+                    testnas.authNASList[authRet] = testnas.nasList[checkRet];
+                    testnas.SaveNasToNasInfoList(testnas.authNASList);
+                }
 
                 /* 6: Finish */
                 System.Console.WriteLine("Modify OK!");
