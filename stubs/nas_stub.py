@@ -4,14 +4,16 @@
 It runs every device of nas_stub.json at once, each on its own 127.0.0.x addresses:
 HTTP on the device's port, HTTPS (a self-signed certificate made at start) on its SSL
 port and, for a device with a service port, on that port too; and it answers the UDP
-discovery request sent to 127.255.255.255 port 8097. Every answer comes from the
-device's own settings and state (sessions, iSCSI service). Start:
+discovery request sent to 127.255.255.255 port 8097: on port 8097 of the sender, or where
+the device's "replyTo" says, "sender" (the port the request came from) or 9500. Every answer
+comes from the device's own settings and state (sessions, iSCSI service); a query is decoded
+as a CGI form is, "+" as a space. Start:
     python3 stubs/nas_stub.py [config.json]
 It prints "ready" once every address listens, and runs until it is stopped.
 """
 import base64, json, os, socket, ssl, subprocess, sys, tempfile, threading, uuid
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
-from urllib.parse import unquote
+from urllib.parse import unquote_plus
 
 DISCOVERY = ("127.255.255.255", 8097)
 
@@ -121,9 +123,11 @@ class Device:
     def discovery_reply(self):
         major, minor, build = (int(n) for n in self.conf["firmware"].split("."))
         firmware = bytes([major << 4 | minor, 0xFE, 0x30 | build]) + bytes(5)
-        name, model = self.conf["hostname"].encode(), self.conf["model"].encode() + b"\0"
+        name, model = self.conf["hostname"].encode(), self.conf["model"].encode()
         mac = bytes(int(b, 16) for b in self.conf["interfaces"][0]["mac"].split(":"))
-        body = (bytes([0x01, len(name)]) + name + bytes([0x49, len(model)]) + model
+        # the model name twice: as the two-controller reply path reads it (0x29) and as the others do (0x49)
+        body = (bytes([0x01, len(name)]) + name + bytes([0x29, len(model) + 2]) + model + bytes(2)
+                + bytes([0x49, len(model) + 1]) + model + bytes(1)
                 + bytes([0x02, len(firmware)]) + firmware
                 + bytes([0xCA, 6]) + (564).to_bytes(4, "little") + bytes([0, 1]))
         packet = mac + bytes(10) + body
@@ -138,7 +142,7 @@ def make_handler(device):
             for pair in raw.split("&"):
                 if pair:
                     key, _, value = pair.partition("=")
-                    query[unquote(key)] = unquote(value)
+                    query[unquote_plus(key)] = unquote_plus(value)
             body = device.answer(path, query)
             if body is None:
                 self.send_error(404)
@@ -167,10 +171,11 @@ def discovery(devices):
 
     def serve():
         while True:
-            data, (host, _) = sock.recvfrom(2048)
+            data, (host, port) = sock.recvfrom(2048)
             if len(data) == 16 and data[6:8] == b"\x43\x6c":
                 for sender, device in senders:
-                    sender.sendto(device.discovery_reply(), (host, 8097))
+                    reply_to = device.conf.get("replyTo", 8097)
+                    sender.sendto(device.discovery_reply(), (host, port if reply_to == "sender" else reply_to))
     threading.Thread(target=serve, daemon=True).start()
 
 

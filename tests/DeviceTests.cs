@@ -12,15 +12,16 @@ namespace ZENRATEC.Tests
             using (new NasStub())
             using (var console = new ConsoleFolder())
             {
+                // each reply path once: ESNAS answers the sender's port, DHCPNAS port 9500, the others port 8097
                 var lines = console.Run("s").Trim().Split('\n').Select(l => l.TrimEnd()).ToArray();
-                Assert.Equal("4", lines[0]);
+                Assert.Equal(new[] { "~~~~~~~~~~~~~~~~~~~~", "DHCPNAS  TVS-671  127.0.0.41   4.2.0", "4" }, lines.Take(3));
                 Assert.Equal(new[]
                 {
                     "127.0.0.11        TSNAS         TS-453A             4.3.0",
                     "127.0.0.21        ESNAS         ES1640dc            2.0.0",
                     "127.0.0.31        OLDNAS        TS-231              5.0.0 (not support)",
                     "127.0.0.41        DHCPNAS       TVS-671             4.2.0",
-                }, lines.Skip(2).OrderBy(l => l));
+                }, lines.Skip(4).OrderBy(l => l));
             }
         }
 
@@ -57,9 +58,10 @@ namespace ZENRATEC.Tests
             using (new NasStub())
             using (var console = new ConsoleFolder())
             {
-                Assert.Equal("Please register with Service Port!", console.Run("a", "-ip", "127.0.0.22", "-u", "admin", "-pwd", "esadmin").Trim());
+                Assert.Equal("Please register with Service Port!", console.Run("a", "-ip", "127.0.0.22", "-u", "admin", "-pwd", "es>admin").Trim());
                 Assert.Equal("", console.ListAll);
-                Assert.Equal("Add OK!", console.Run("a", "-ip", "127.0.0.21", "-u", "admin", "-pwd", "esadmin").Trim());
+                // "es>admin" is "ZXM+YWRtaW4=" in base64: its "+" must reach the NAS escaped
+                Assert.Equal("Add OK!", console.Run("a", "-ip", "127.0.0.21", "-u", "admin", "-pwd", "es>admin").Trim());
                 string list = console.List;
                 Assert.Contains("<SerialNumber><![CDATA[Q123ES000B]]></SerialNumber>", list);
                 Assert.Contains("<ServicePort>8443</ServicePort>", list);

@@ -33,8 +33,8 @@ namespace ZENRATEC.Tests
             var serializer = new XmlSerializer(typeof(NasUtil.NasList), new XmlRootAttribute("QDocRoot"));
             try
             {
-                var writer = new XmlTextWriter(path, null);
-                try { serializer.Serialize(writer, list); } catch { } // as SaveNasToNasInfoList: WriteXml closes the writer itself
+                using (var writer = new XmlTextWriter(path, null))
+                    serializer.Serialize(writer, list);
                 Assert.DoesNotContain("p@ss word", File.ReadAllText(path));
                 NasUtil.NasList read;
                 using (var reader = new StreamReader(path, true))
@@ -117,6 +117,36 @@ namespace ZENRATEC.Tests
             Assert.Equal(NasUtil.Nas.EnumProductType.TS, new NasUtil.Nas { ModelName = "TES-1885U", InternalModelName = "TS-EC1880U" }.ProductType);
             Assert.Equal(NasUtil.Nas.EnumProductType.ES, new NasUtil.Nas { ModelName = "TES-1885U", InternalModelName = "ES1885U" }.ProductType);
             Assert.Equal(NasUtil.Nas.EnumProductType.NotSupport, new NasUtil.Nas { ModelName = "HS-251" }.ProductType);
+            // as read from a version 3 list file, which has no internal model name
+            Assert.Equal(NasUtil.Nas.EnumProductType.ES, new NasUtil.Nas { ModelName = "TES-1885U" }.ProductType);
+        }
+
+        [Fact]
+        public void RequestsToAnUnreachableNasReportTheError()
+        {
+            var nas = new NasUtil.Nas { MasterIP = "127.0.0.99" };
+            util.GetServicePortNumber(ref nas, 1, 0);
+            Assert.Equal(8443, nas.ServicePort);
+            Assert.NotEqual("", util.ERROR_ex);
+            string port = "", serviceEnable = "";
+            Assert.Equal("", util.GetISCSIStatus(ref nas, 1, 0, ref port, ref serviceEnable));
+        }
+
+        [Fact]
+        public void SaveReportsAListFileItCannotWrite()
+        {
+            string path = Path.Combine(System.Windows.Forms.Application.StartupPath, "NASInfoList.xml");
+            File.Delete(path);
+            Directory.CreateDirectory(path);
+            try
+            {
+                util.SaveNasToNasInfoList(new List<NasUtil.Nas>());
+                Assert.NotEqual("", util.ERROR_ex);
+            }
+            finally
+            {
+                Directory.Delete(path);
+            }
         }
 
         [Fact]

@@ -105,7 +105,7 @@ namespace ZENRATEC.Tests
                 scan.BeginInvoke(new System.Action(() => window.Control<Button>(scan, "button_add").PerformClick()));
                 var dialog = Window.Open<form_credentials>();
                 Assert.Equal("", window.On(() => window.Control<TextBox>(dialog, "textBox_port").Text));
-                Submit(window, dialog, "127.0.0.21", "8080", "admin", "esadmin");
+                Submit(window, dialog, "127.0.0.21", "8080", "admin", "es>admin");
                 window.Answer(Global.bISCSIService);
                 Window.Closed(scan);
                 Assert.Null(window.Form.gForm_scan);
@@ -134,10 +134,10 @@ namespace ZENRATEC.Tests
                 RightClick(window, 0);
                 window.Post(() => window.Control<ToolStripMenuItem>("editToolStripMenuItem").PerformClick());
                 var dialog = Window.Open<form_credentials>();
-                Assert.Equal(new[] { "127.0.0.22", "443", "admin", "esadmin" }, window.On(() =>
+                Assert.Equal(new[] { "127.0.0.22", "443", "admin", "es>admin" }, window.On(() =>
                     new[] { "textBox_ip", "textBox_port", "textBox_user", "textBox_password" }.Select(n => window.Control<TextBox>(dialog, n).Text).ToArray()));
                 dialog.Invoke(new System.Action(() => window.Control<CheckBox>(dialog, "checkBox_ssl").Checked = false));
-                Submit(window, dialog, "127.0.0.21", "8080", "admin", "esadmin");
+                Submit(window, dialog, "127.0.0.21", "8080", "admin", "es>admin");
                 window.Answer(Global.bISCSIService);
                 Window.Closed(dialog);
                 Assert.Equal(new[] { "ESNAS-A|ES1640dc|127.0.0.21|8080|Not using|2.0.0|OK" }, window.CheckedRows());
@@ -210,7 +210,7 @@ namespace ZENRATEC.Tests
                     new[] { "127.0.0.12", "8080", "", "admin", Global.enterUserName },
                     new[] { "127.0.0.12", "8080", "admin", "wrong", Global.authError },
                     new[] { "127.0.0.99", "8080", "admin", "admin", Global.connectionERROR },
-                    new[] { "127.0.0.22", "8080", "admin", "esadmin", Global.registerServicePort },
+                    new[] { "127.0.0.22", "8080", "admin", "es>admin", Global.registerServicePort },
                     new[] { "127.0.0.31", "8080", "admin", "admin", Global.firmwareNotSupport },
                 })
                 {

@@ -571,7 +571,7 @@ namespace ZENRATEC.NASInfo
                 
                 xw.WriteEndElement();
                
-                xw.Close();
+                xw.Flush();
             }
         }
 
@@ -658,7 +658,7 @@ namespace ZENRATEC.NASInfo
                             return EnumProductType.TS;
                         case "TDS":
                         case "TES":
-                            if (InternalModelName.Contains("TS"))
+                            if (InternalModelName != null && InternalModelName.Contains("TS"))
                             {
                                 return EnumProductType.TS;
                             }
@@ -1102,6 +1102,8 @@ namespace ZENRATEC.NASInfo
                 Sendresponse(ref Data, ref iep1, ref sock);
                             
                 Sconfig.sfirmware = convertVersion(Sconfig.firmware);
+                SconfigList.Add(Sconfig);
+                showNasInfo(Sconfig);
             }
             catch (SocketException e)
             {
@@ -1365,12 +1367,20 @@ namespace ZENRATEC.NASInfo
                     }
                 }
 
+                Sconfig.sfirmware = convertVersion(Sconfig.firmware);
                 Console.WriteLine("~~~~~~~~~~~~~~~~~~~~");
                 Console.WriteLine("{0}  {1}  {2}   {3}", Sconfig.name, Sconfig.modelName, Sconfig.IP, Sconfig.sfirmware);
                 Sendresponse(ref Data, ref responeseiep1, ref responseSock);
 
-
-                Sconfig.sfirmware = convertVersion(Sconfig.firmware);
+                lock (thisLock)
+                {
+                    // another adapter's thread may have added it since the check above
+                    if (!SconfigList.Exists(added => added.IP == Sconfig.IP))
+                    {
+                        SconfigList.Add(Sconfig);
+                        showNasInfo(Sconfig);
+                    }
+                }
             }
             catch (SocketException e)
             {
@@ -1636,6 +1646,7 @@ namespace ZENRATEC.NASInfo
                 Console.WriteLine(" error on access NAS at " + nas.MasterIP + " , message=" + e.Message);
                 ERROR_ex = e.Message;
                 SetErrorMessage("NetworkType"+e.Message);
+                return "";
             }
 
             bool staticIP = false;
@@ -1720,8 +1731,11 @@ namespace ZENRATEC.NASInfo
             }
             catch(Exception e)
             {
-                
+                Console.WriteLine("NetworkType error on access NAS at " + nas.MasterIP + " , message=" + e.Message);
+                ERROR_ex = e.Message;
             }
+            xmldoc.Close();
+            req.GetResponse().Close();
 
             if(staticIP == true)
             {
@@ -1973,6 +1987,7 @@ namespace ZENRATEC.NASInfo
                 Console.WriteLine("GetServicePortNumber error on access NAS at " + nas.MasterIP + " , message=" + e.Message);
                 ERROR_ex = e.Message;
                 SetErrorMessage("GetServicePortNumber:"+e.Message);
+                return;
             }
 
             XElement xe = xmldoc.XPathSelectElement("/QDocRoot/authPassed");
@@ -2092,12 +2107,14 @@ namespace ZENRATEC.NASInfo
                 {
                     throw e;
                 }            
+                return strServiceEnable;
             }
             catch (Exception e)
             {
                 Console.WriteLine("SID error on access NAS at " + nas.MasterIP + " , message=" + e.Message);
                 ERROR_ex = e.Message;
                 SetErrorMessage("iscsiStatus:" + e.Message);
+                return strServiceEnable;
             }
 
             XElement xe = xmldoc.XPathSelectElement("/QDocRoot/authPassed");
@@ -2473,11 +2490,11 @@ namespace ZENRATEC.NASInfo
 
                     if (ssl == 0)
                     {
-                        req = (HttpWebRequest)WebRequest.Create("http://" + port.IPv4 + ":" + serverPort + "/cgi-bin/authLogin.cgi?user=" + nas.Username + "&pwd=" + nas.LoginPwd);
+                        req = (HttpWebRequest)WebRequest.Create("http://" + port.IPv4 + ":" + serverPort + "/cgi-bin/authLogin.cgi?user=" + WebUtility.UrlEncode(nas.Username) + "&pwd=" + WebUtility.UrlEncode(nas.LoginPwd));
                     }
                     else
                     {
-                        req = (HttpWebRequest)WebRequest.Create("https://" + port.IPv4 + ":" + serverPort + "/cgi-bin/authLogin.cgi?user=" + nas.Username + "&pwd=" + nas.LoginPwd);
+                        req = (HttpWebRequest)WebRequest.Create("https://" + port.IPv4 + ":" + serverPort + "/cgi-bin/authLogin.cgi?user=" + WebUtility.UrlEncode(nas.Username) + "&pwd=" + WebUtility.UrlEncode(nas.LoginPwd));
                     }
 
                     req.Timeout = timeout * 1000;
@@ -2694,18 +2711,25 @@ namespace ZENRATEC.NASInfo
             string sysPath = startPath + @"\NASInfoList.xml";
 
             XmlSerializer serializer;
-            XmlTextWriter textWriter;
+            XmlTextWriter textWriter = null;
 
             try
             {
                 serializer = new XmlSerializer(_nasList.GetType(), new XmlRootAttribute("QDocRoot"));
                 textWriter = new XmlTextWriter(sysPath, null);
                 serializer.Serialize(textWriter, _nasList);
-                textWriter.Close();
             }
             catch(Exception e)
             {
-
+                Console.WriteLine("SaveNasToNasInfoList error on save " + sysPath + " , message=" + e.Message);
+                ERROR_ex = e.Message;
+            }
+            finally
+            {
+                if (textWriter != null)
+                {
+                    textWriter.Close();
+                }
             }
         }
 
@@ -2723,18 +2747,25 @@ namespace ZENRATEC.NASInfo
 
 
             XmlSerializer serializer;
-            XmlTextWriter textWriter;
+            XmlTextWriter textWriter = null;
 
             try
             {
                 serializer = new XmlSerializer(_nasList.GetType(), new XmlRootAttribute("QDocRoot"));
                 textWriter = new XmlTextWriter(sysPath, null);
                 serializer.Serialize(textWriter, _nasList);
-                textWriter.Close();
             }
             catch (Exception e)
             {
-
+                Console.WriteLine("SaveNasToNasInfoListAll error on save " + sysPath + " , message=" + e.Message);
+                ERROR_ex = e.Message;
+            }
+            finally
+            {
+                if (textWriter != null)
+                {
+                    textWriter.Close();
+                }
             }
         }
         
