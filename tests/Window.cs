@@ -32,6 +32,8 @@ namespace ZENRATEC.Tests
             {
                 var form = new Form_main();
                 form.Shown += (s, e) => shown.Set();
+                // the window's first round of status checks ends by enabling Refresh: so it tells when none of them still saves the lists
+                form.Load += (s, e) => Control<Button>(form, "button_refresh").Enabled = false;
                 Form = form;
                 Application.Run(form);
             });
@@ -64,11 +66,12 @@ namespace ZENRATEC.Tests
         public string[] Rows() => On(() => Grid.Rows.Cast<DataGridViewRow>()
             .Select(r => string.Join("|", Enumerable.Range(0, 7).Select(i => Convert.ToString(r.Cells[i].Value).Split('\r', '\n')[0]))).ToArray());
 
-        /// <summary>Waits until every row's status check has ended.</summary>
+        /// <summary>Waits until every row's status check has ended, and the first round of them has saved the lists.</summary>
         public string[] CheckedRows()
         {
             for (int i = 0; i < 300 && Rows().Any(r => r.EndsWith("|" + ZENRATEC.NASInfo.Global.tryConnect)); i++)
                 Thread.Sleep(100);
+            Wait(() => On(() => Control<Button>("button_refresh").Enabled) ? "" : null);
             return Rows();
         }
 
@@ -100,7 +103,11 @@ namespace ZENRATEC.Tests
         public void Dispose()
         {
             foreach (var form in Application.OpenForms.Cast<Form>().Reverse().ToArray())
+            {
                 form.Invoke(new Action(form.Close));
+                // a dialog's own loop ends before its owner closes, or Mono's loop of the window never ends
+                Wait(() => form.Modal ? null : form);
+            }
             thread.Join(30000);
         }
     }

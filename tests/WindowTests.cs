@@ -153,10 +153,7 @@ namespace ZENRATEC.Tests
             using (var window = new Window("WindowList.xml"))
             {
                 Assert.Equal(5, window.CheckedRows().Length);
-                // each status check saves the lists as it ends: Refresh is enabled again once all of its checks have ended
                 var refresh = window.Control<Button>("button_refresh");
-                window.On(() => refresh.PerformClick());
-                Window.Wait(() => window.On(() => refresh.Enabled) ? "" : null);
                 foreach (var name in new[] { "NASInfoListAll.xml", "NASInfoList.xml" })
                     System.IO.File.Copy(System.IO.Path.Combine(ConsoleFolder.Built, "data", "NASInfoList.xml"), System.IO.Path.Combine(Application.StartupPath, name), true);
                 window.On(() => refresh.PerformClick());
