@@ -369,8 +369,11 @@ namespace CalleTix
                         string hori_ip = "";
                         string vert_ip = "";
                         nasUtil.GetDisplayInfo(nas, ref vert_ip, ref ans_name, ref hori_ip);
-                            Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells[0].Value = ans_name));
-                            Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells[2].Value = hori_ip));
+                            Invoke((MethodInvoker)(() =>
+                            {
+                                dataGridView_NASAdded.Rows[list].Cells[0].Value = ans_name;
+                                dataGridView_NASAdded.Rows[list].Cells[2].Value = hori_ip;
+                            }));
                         lock (thisLock)
                             {
                                 nasUtil.SaveNasToNasInfoListAll(nasUtil.nasList);
