@@ -69,8 +69,7 @@ namespace ZENRATEC.Tests
         /// <summary>Waits until every row's status check has ended, and the first round of them has saved the lists.</summary>
         public string[] CheckedRows()
         {
-            for (int i = 0; i < 300 && Rows().Any(r => r.EndsWith("|" + ZENRATEC.NASInfo.Global.tryConnect)); i++)
-                Thread.Sleep(100);
+            Wait(() => Rows().Any(r => r.EndsWith("|" + ZENRATEC.NASInfo.Global.tryConnect)) ? null : "");
             Wait(() => On(() => Control<Button>("button_refresh").Enabled) ? "" : null);
             return Rows();
         }
