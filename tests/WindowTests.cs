@@ -8,7 +8,7 @@ using ZENRATEC.NASInfo;
 
 namespace ZENRATEC.Tests
 {
-    /// <summary>The jobs of the manager window of 003_CalleTix against the stand-in NAS, under Xvfb.</summary>
+    /// <summary>The jobs of the manager window of CalleTix against the stand-in NAS, under Xvfb.</summary>
     public class WindowTests
     {
         [Fact]
