@@ -71,7 +71,7 @@ namespace ZENRATEC.NASInfo
         public static string nasForceSSL = "NAS forced secure connection";
 
         /// <summary>
-        /// The unit is not stated in the shown code, so check how it is used before changing it.
+        /// In seconds: each request to a NAS waits CGI_TIMEOUT * 1000 milliseconds.
         /// </summary>
         public static int CGI_TIMEOUT = 60;
     }

@@ -1021,7 +1021,7 @@ namespace ZENRATEC.NASInfo
 
                 Buffer.BlockCopy(Data, 0, compare, 0, 6);//Mac Address
 
-                if (compare.SequenceEqual<byte>(compare1) == true)
+                if (compare.SequenceEqual(compare1) == true)
                 {
                     return false;
                 }
@@ -1047,7 +1047,7 @@ namespace ZENRATEC.NASInfo
                 int length = 0;
                 int vDataType = 0;
                 int numpos = 0;
-                vDataType = Data[16+0];
+                vDataType = Data[16];
                 numpos = 16;
 
                 while (index < 3)
@@ -1118,7 +1118,7 @@ namespace ZENRATEC.NASInfo
             return true;
 
         }
-        private bool RecvTSMessage(ref Socket sock, ref IPEndPoint iep1, ref List<SearchConfig> SconfigList, ref Socket responseSock, ref IPEndPoint responeseiep1)
+        private bool RecvTSMessage(ref Socket sock, ref IPEndPoint iep1, ref List<SearchConfig> SconfigList, ref Socket responseSock, ref IPEndPoint responseiep1)
         {
             int i = 0;
             byte[] Data = new byte[1024 * 2];
@@ -1137,7 +1137,7 @@ namespace ZENRATEC.NASInfo
                 Byte[] compare1 = new Byte[6] { 0x0, 0x0, 0x0, 0x0, 0x0, 0x0 };
                 Buffer.BlockCopy(Data, 0, compare1, 0, 6);//Mac Address
 
-                if (compare1.SequenceEqual<byte>(compare) == true)
+                if (compare1.SequenceEqual(compare) == true)
                 {
                     return false;
                 }
@@ -1169,7 +1169,7 @@ namespace ZENRATEC.NASInfo
                     int numpos = 0;
                     Byte storagesupport = 0x1;
 
-                    vDataType = Data[16 + 0];
+                    vDataType = Data[16];
                     
                     numpos = 16;
 
@@ -1264,7 +1264,7 @@ namespace ZENRATEC.NASInfo
             return false;
         }
 
-        private bool RecvVSMessage(ref Socket sock, ref IPEndPoint iep1, ref List<SearchConfig> SconfigList, ref Socket responseSock, ref IPEndPoint responeseiep1)
+        private bool RecvVSMessage(ref Socket sock, ref IPEndPoint iep1, ref List<SearchConfig> SconfigList, ref Socket responseSock, ref IPEndPoint responseiep1)
         {
             int i = 0;
             bool repeat = true;
@@ -1287,7 +1287,7 @@ namespace ZENRATEC.NASInfo
                 Byte[] compare1 = new Byte[6] { 0x0, 0x0, 0x0, 0x0, 0x0, 0x0 };
                 Buffer.BlockCopy(Data, 0, compare1, 0, 6);//Mac Address
 
-                if (compare1.SequenceEqual<byte>(compare) == true)
+                if (compare1.SequenceEqual(compare) == true)
                 {
                     return false;
                 }
@@ -1319,7 +1319,7 @@ namespace ZENRATEC.NASInfo
                 int length = 0;
                 int vDataType = 0;
                 int numpos = 0;
-                vDataType = Data[16 + 0];
+                vDataType = Data[16];
                 numpos = 16;
                 while (index < 3)
                 {
@@ -1370,7 +1370,7 @@ namespace ZENRATEC.NASInfo
                 Sconfig.sfirmware = convertVersion(Sconfig.firmware);
                 Console.WriteLine("~~~~~~~~~~~~~~~~~~~~");
                 Console.WriteLine("{0}  {1}  {2}   {3}", Sconfig.name, Sconfig.modelName, Sconfig.IP, Sconfig.sfirmware);
-                Sendresponse(ref Data, ref responeseiep1, ref responseSock);
+                Sendresponse(ref Data, ref responseiep1, ref responseSock);
 
                 lock (thisLock)
                 {
@@ -1472,7 +1472,7 @@ namespace ZENRATEC.NASInfo
                     sockR3.Close();
                     sockR2.Close();
                     resultlist = SconfigList;
-                    return (0);
+                    return 0;
                 }
 
                 nTime = DateTime.Now;
@@ -1505,7 +1505,7 @@ namespace ZENRATEC.NASInfo
             sockR3.Close();
             sockR2.Close();
             resultlist = SconfigList;
-            return (0);
+            return 0;
 
         }
         public void CheckNetworkInterface(List<string> acceptIPList, List<string> denyIPList)
@@ -1684,7 +1684,7 @@ namespace ZENRATEC.NASInfo
                             if(modelType.Equals("ES"))
                             {
                                 xmldoc.ReadToFollowing("isManagePort");
-                                isManagePort = (xmldoc.ReadString().Equals("1")?true:false);
+                                isManagePort = xmldoc.ReadString().Equals("1");
                             }
 
                             nasport.Type = (isManagePort == true) ? NasPortType.ManagedPort : NasPortType.DataPort;
@@ -1899,7 +1899,7 @@ namespace ZENRATEC.NASInfo
                     bool multiControllerEnclosure = false;
 
                     xe = xmldoc.XPathSelectElement("/QDocRoot/func/ownContent/root/sys_info");
-                    IEnumerable<XElement> xeSysInfo = xe.Elements("info").Select(el => el);
+                    IEnumerable<XElement> xeSysInfo = xe.Elements("info");
 
                     foreach (XElement xe_entry in xeSysInfo)
                     {
@@ -2134,7 +2134,6 @@ namespace ZENRATEC.NASInfo
                 strServiceEnable = xe.Value;
             }
 
-            xe = null;
             xe = xmldoc.XPathSelectElement("/QDocRoot/iSCSIPortal/servicePort");
             if (xe != null)
             {
@@ -2220,7 +2219,7 @@ namespace ZENRATEC.NASInfo
             }
 
             xe = xmldoc.XPathSelectElement("/QDocRoot");
-            IEnumerable<XElement> ifaceList = xe.Elements("tagEthnet").Select(tmpinterface => tmpinterface);
+            IEnumerable<XElement> ifaceList = xe.Elements("tagEthnet");
 
             foreach (XElement iface in ifaceList)
             {
@@ -2298,7 +2297,7 @@ namespace ZENRATEC.NASInfo
             }
 
             xe = xmldoc.XPathSelectElement("/QDocRoot/func/ownContent");
-            IEnumerable<XElement> IPConfigs = xe.Elements("IPConfig").Select(iPConfig => iPConfig);
+            IEnumerable<XElement> IPConfigs = xe.Elements("IPConfig");
 
             foreach (XElement ipconfig in IPConfigs)
             {
@@ -2431,14 +2430,14 @@ namespace ZENRATEC.NASInfo
 
             for (int i = 0; i < nas.Interface.Count; i++)
             {
-                if (Enumerable.ElementAt(nas.Interface, i) == ethDev)
+                if (nas.Interface[i] == ethDev)
                 {
                     control = control << i;
                     break;
                 }
             }
 
-            Boolean ret = ((service & control) == 0) ? false : true;
+            Boolean ret = (service & control) != 0;
 
             return ret;
         }
@@ -2614,7 +2613,7 @@ namespace ZENRATEC.NASInfo
                 {
                     if (String.Equals(controller.SerialNumber, removeSerialNumber))
                     {
-                        checkList.Remove(checkList[checkList.IndexOf(nas)]);
+                        checkList.Remove(nas);
                         return true;
                     }
                 }
@@ -2663,7 +2662,7 @@ namespace ZENRATEC.NASInfo
                     {
                         if (String.Equals(controller.SerialNumber, nasController.SerialNumber))
                         {
-                            nasList.Remove(nasList[nasList.IndexOf(nas)]);
+                            nasList.Remove(nas);
                             return true;
                         }
                     }
@@ -2685,7 +2684,7 @@ namespace ZENRATEC.NASInfo
                 {
                     if (serialNumber.IndexOf(controller.SerialNumber) > -1)
                     {
-                        nasList.Remove(nasList[nasList.IndexOf(nas)]);
+                        nasList.Remove(nas);
                         return true;
                     }
                 }
@@ -2865,7 +2864,7 @@ namespace ZENRATEC.NASInfo
             {
                 Console.WriteLine("Start service Error");
             }
-            return (0);
+            return 0;
         }
         /// <summary>
         /// service start and stop
@@ -2887,7 +2886,7 @@ namespace ZENRATEC.NASInfo
             {
                 Console.WriteLine("Stop service Error");
             }
-            return (0);
+            return 0;
         }
 
         public Boolean CheckFirmware(string modelName, string firmware)
