@@ -15,7 +15,7 @@ namespace ZENRATEC.NASRegisterConsole
             bool isAdministrator = true;
             int checkRet = -1;
 
-            NasUtil testnas = new NasUtil();
+            NasUtil nasUtil = new NasUtil();
 
             // With no arguments the tool only prints a hint and exits; all paths return 0, so
             // callers cannot tell failure from success by exit code.
@@ -27,7 +27,7 @@ namespace ZENRATEC.NASRegisterConsole
 
             // Every command except the empty call needs an administrator account, even help and
             // search.
-            isAdministrator = testnas.IsUserAdministrator();
+            isAdministrator = nasUtil.IsUserAdministrator();
             if (!isAdministrator)
             {
                 System.Console.WriteLine("Plaese using Administrator account");
@@ -37,26 +37,26 @@ namespace ZENRATEC.NASRegisterConsole
 
             // Display output is routed to an empty handler so the shared helper prints nothing
             // extra in console mode.
-            testnas.showNasInfo = new NasUtil.functionPointer(testnas.EmptyFunction);
+            nasUtil.showNasInfo = new NasUtil.functionPointer(nasUtil.EmptyFunction);
 
-            testnas.nasList = new List<NasUtil.Nas>();
+            nasUtil.nasList = new List<NasUtil.Nas>();
             String cmdparameter = args[0];
 
             // The result of the load is reused as a success flag; on failure the list is emptied
             // so later commands start from no devices rather than a partial list.
-            isAdministrator = testnas.GetNasFromNasInfoListAll(testnas.nasList);
-            if (isAdministrator == false || testnas.nasList.Count == 0)
+            isAdministrator = nasUtil.GetNasFromNasInfoListAll(nasUtil.nasList);
+            if (isAdministrator == false || nasUtil.nasList.Count == 0)
             {
-                testnas.nasList.Clear();
+                nasUtil.nasList.Clear();
             }
 
-            testnas.authNASList = new List<NasUtil.Nas>();
+            nasUtil.authNASList = new List<NasUtil.Nas>();
             // The return value of this load is ignored; the check below reuses the flag from the
             // full-list load.
-            testnas.GetNasFromNasInfoList(testnas.authNASList);
-            if (isAdministrator == false || testnas.authNASList.Count == 0)
+            nasUtil.GetNasFromNasInfoList(nasUtil.authNASList);
+            if (isAdministrator == false || nasUtil.authNASList.Count == 0)
             {
-                testnas.authNASList.Clear();
+                nasUtil.authNASList.Clear();
             }
 
            
@@ -94,7 +94,7 @@ namespace ZENRATEC.NASRegisterConsole
                         i++;
 
 
-                        if (testnas.IsValidIP(args[i]) == false)
+                        if (nasUtil.IsValidIP(args[i]) == false)
                         {
                             System.Console.WriteLine(Global.errorIPFormat);
                             return 0;
@@ -103,7 +103,7 @@ namespace ZENRATEC.NASRegisterConsole
                         // A non-negative index means the IP is already in the full list;
                         // duplicates by IP are refused, while duplicates by serial number are
                         // replaced later.
-                        checkRet = testnas.CheckNASConfigList(testnas.nasList, targetNAS.MasterIP);
+                        checkRet = nasUtil.CheckNASConfigList(nasUtil.nasList, targetNAS.MasterIP);
                         if (checkRet >= 0)
                         {
                             System.Console.WriteLine("NAS IP exist, can't Add");
@@ -223,22 +223,22 @@ namespace ZENRATEC.NASRegisterConsole
                     https = 0;
                 }
 
-                targetNAS.Sid = testnas.NasAuthentication(targetNAS, Global.CGI_TIMEOUT, https);
+                targetNAS.Sid = nasUtil.NasAuthentication(targetNAS, Global.CGI_TIMEOUT, https);
                 if (targetNAS.Sid == "")
                 {
                     return 0;
                 }
 
                 /* 3: Check service port */
-                if (testnas.CheckServicePort(targetNAS, Global.CGI_TIMEOUT, https) == false)
+                if (nasUtil.CheckServicePort(targetNAS, Global.CGI_TIMEOUT, https) == false)
                 {
-                    if (testnas.ERROR_auth != "")
+                    if (nasUtil.ERROR_auth != "")
                     {
-                        System.Console.WriteLine(testnas.ERROR_auth);
+                        System.Console.WriteLine(nasUtil.ERROR_auth);
                     }
-                    else if (testnas.ERROR_ex != "")
+                    else if (nasUtil.ERROR_ex != "")
                     {
-                        System.Console.WriteLine(testnas.ERROR_ex);
+                        System.Console.WriteLine(nasUtil.ERROR_ex);
                     }
                     else
                     {
@@ -248,7 +248,7 @@ namespace ZENRATEC.NASRegisterConsole
                 }
 
                 /* 4: Get NAS info */
-                String sysinfo = testnas.GetNasSysInfo(ref targetNAS, Global.CGI_TIMEOUT, https);
+                String sysinfo = nasUtil.GetNasSysInfo(ref targetNAS, Global.CGI_TIMEOUT, https);
                 // Any result other than "OK" ends Add silently with nothing saved.
                 if (sysinfo == "OK")
                 {
@@ -257,7 +257,7 @@ namespace ZENRATEC.NASRegisterConsole
                     /* Check is same NAS */
 
                     bool same = false;
-                    foreach (NasUtil.Nas savedNas in testnas.nasList)
+                    foreach (NasUtil.Nas savedNas in nasUtil.nasList)
                     {
                         foreach (NasUtil.NasController savedCtrl in savedNas.ControllerList)
                         {
@@ -278,17 +278,17 @@ namespace ZENRATEC.NASRegisterConsole
                     {
                         // The old entry is removed from both lists before the new one is added, so
                         // neither file keeps two copies of the same device.
-                        testnas.RemoveNasByRegisteredNas(testnas.nasList, targetNAS);
-                        testnas.RemoveNasByRegisteredNas(testnas.authNASList, targetNAS);
+                        nasUtil.RemoveNasByRegisteredNas(nasUtil.nasList, targetNAS);
+                        nasUtil.RemoveNasByRegisteredNas(nasUtil.authNASList, targetNAS);
                     }
 
                     /* 6:Add new NAS data*/
-                    testnas.GetIPType(ref targetNAS, Global.CGI_TIMEOUT, https);
-                    testnas.nasList.Add(targetNAS);
-                    testnas.authNASList.Add(targetNAS);
+                    nasUtil.GetIPType(ref targetNAS, Global.CGI_TIMEOUT, https);
+                    nasUtil.nasList.Add(targetNAS);
+                    nasUtil.authNASList.Add(targetNAS);
                     /* 7:Save data to file */
-                    testnas.SaveNasToNasInfoListAll(testnas.nasList);
-                    testnas.SaveNasToNasInfoList(testnas.authNASList);
+                    nasUtil.SaveNasToNasInfoListAll(nasUtil.nasList);
+                    nasUtil.SaveNasToNasInfoList(nasUtil.authNASList);
                     System.Console.WriteLine("Add OK!");
                     
                 }
@@ -301,9 +301,9 @@ namespace ZENRATEC.NASRegisterConsole
                 /* Show all nas info*/
                 if (args.Length <= 1)
                 {
-                    for (int i = 0; i < testnas.nasList.Count; i++)
+                    for (int i = 0; i < nasUtil.nasList.Count; i++)
                     {
-                        System.Console.WriteLine("{0}  {1}  {2}", testnas.nasList[i].MasterIP, testnas.nasList[i].HostName, testnas.nasList[i].ModelName);
+                        System.Console.WriteLine("{0}  {1}  {2}", nasUtil.nasList[i].MasterIP, nasUtil.nasList[i].HostName, nasUtil.nasList[i].ModelName);
                     }
                 }
                 /* Show NAS info by IP*/
@@ -311,7 +311,7 @@ namespace ZENRATEC.NASRegisterConsole
                 {
                     // Args must hold a value after "-ip"; index 2 is read directly without
                     // checking that it is not another flag.
-                    if ((2) >= args.Length)
+                    if (2 >= args.Length)
                     {
                         System.Console.WriteLine("Please set the IP value");
                         return 0;
@@ -321,7 +321,7 @@ namespace ZENRATEC.NASRegisterConsole
 
                     // A negative result means the IP is not registered; otherwise it is the index
                     // into the full list used for the output below.
-                    checkRet = testnas.CheckNASConfigList(testnas.nasList, nasIP);
+                    checkRet = nasUtil.CheckNASConfigList(nasUtil.nasList, nasIP);
 
 
                     if (checkRet < 0)
@@ -330,12 +330,12 @@ namespace ZENRATEC.NASRegisterConsole
                         return 0;
                     }
 
-                    System.Console.WriteLine("IP = {0}", testnas.nasList[checkRet].MasterIP);
-                    System.Console.WriteLine("Model Name = {0}", testnas.nasList[checkRet].ModelName);
-                    System.Console.WriteLine("NAS Name = {0}", testnas.nasList[checkRet].HostName);
-                    System.Console.WriteLine("User Name = {0}", testnas.nasList[checkRet].Username);
-                    System.Console.WriteLine("Port = {0}", testnas.nasList[checkRet].Port);
-                    System.Console.WriteLine("HTTPSEnable = {0}", testnas.nasList[checkRet].HttpsEnabled);
+                    System.Console.WriteLine("IP = {0}", nasUtil.nasList[checkRet].MasterIP);
+                    System.Console.WriteLine("Model Name = {0}", nasUtil.nasList[checkRet].ModelName);
+                    System.Console.WriteLine("NAS Name = {0}", nasUtil.nasList[checkRet].HostName);
+                    System.Console.WriteLine("User Name = {0}", nasUtil.nasList[checkRet].Username);
+                    System.Console.WriteLine("Port = {0}", nasUtil.nasList[checkRet].Port);
+                    System.Console.WriteLine("HTTPSEnable = {0}", nasUtil.nasList[checkRet].HttpsEnabled);
 
                 }
                 else
@@ -356,7 +356,7 @@ namespace ZENRATEC.NASRegisterConsole
                 /* Remove NAS info by IP*/
                 else if (args[1] == "-ip")
                 {
-                    if ((2) >= args.Length)
+                    if (2 >= args.Length)
                     {
                         System.Console.WriteLine("Please set the IP value");
                         return 0;
@@ -366,16 +366,16 @@ namespace ZENRATEC.NASRegisterConsole
 
                     // The result is reused as a success flag; the authorised list is only
                     // rewritten when the IP was found there too.
-                    isAdministrator = testnas.CmdRemoveNasByIP(ref testnas.nasList, nasIP);
+                    isAdministrator = nasUtil.CmdRemoveNasByIP(ref nasUtil.nasList, nasIP);
                     if (isAdministrator == true)
                     {
-                        testnas.SaveNasToNasInfoListAll(testnas.nasList);
+                        nasUtil.SaveNasToNasInfoListAll(nasUtil.nasList);
                         // Removal from the authorised list only happens after the full list was
                         // changed and saved.
-                        isAdministrator = testnas.CheckRemoveIP(ref testnas.authNASList, nasIP);
+                        isAdministrator = nasUtil.CheckRemoveIP(ref nasUtil.authNASList, nasIP);
                         if (isAdministrator)
                         {
-                            testnas.SaveNasToNasInfoList(testnas.authNASList);
+                            nasUtil.SaveNasToNasInfoList(nasUtil.authNASList);
                         }
                         System.Console.WriteLine("Remove OK!");
                     }
@@ -426,7 +426,7 @@ namespace ZENRATEC.NASRegisterConsole
                         nasSource.MasterIP = args[i];
                         // The index found here is used after the loop; if -ip is given twice the
                         // last one wins.
-                        checkRet = testnas.CheckNASConfigList(testnas.nasList, nasSource.MasterIP);
+                        checkRet = nasUtil.CheckNASConfigList(nasUtil.nasList, nasSource.MasterIP);
                         if (checkRet < 0)
                         {
                             System.Console.WriteLine("NAS IP not register, can't Modify");
@@ -540,36 +540,36 @@ namespace ZENRATEC.NASRegisterConsole
 
 
                 /* 4: Set NAS info */
-                testnas.nasList[checkRet].MasterIP = nasSource.MasterIP;
+                nasUtil.nasList[checkRet].MasterIP = nasSource.MasterIP;
 
                 // Only fields whose flags were given overwrite the stored entry; the rest keep
                 // their saved values.
                 if (checkHttps == true)
                 {
-                    testnas.nasList[checkRet].HttpsEnabled = nasSource.HttpsEnabled;
+                    nasUtil.nasList[checkRet].HttpsEnabled = nasSource.HttpsEnabled;
                 }
 
                 if (checkPort == true)
                 {
-                    testnas.nasList[checkRet].Port = nasSource.Port;
+                    nasUtil.nasList[checkRet].Port = nasSource.Port;
                 }
 
                 if (checkPassword == true)
                 {
-                    testnas.nasList[checkRet].Password = nasSource.Password;
+                    nasUtil.nasList[checkRet].Password = nasSource.Password;
                 }
                 if (checkUser == true)
                 {
-                    testnas.nasList[checkRet].Username = nasSource.Username;
+                    nasUtil.nasList[checkRet].Username = nasSource.Username;
                 }
 
                 /* 5:Save data to file */
-                testnas.SaveNasToNasInfoListAll(testnas.nasList);
-                int authRet = testnas.CheckNASConfigList(testnas.authNASList, nasSource.MasterIP);
+                nasUtil.SaveNasToNasInfoListAll(nasUtil.nasList);
+                int authRet = nasUtil.CheckNASConfigList(nasUtil.authNASList, nasSource.MasterIP);
                 if (authRet >= 0)
                 {
-                    testnas.authNASList[authRet] = testnas.nasList[checkRet];
-                    testnas.SaveNasToNasInfoList(testnas.authNASList);
+                    nasUtil.authNASList[authRet] = nasUtil.nasList[checkRet];
+                    nasUtil.SaveNasToNasInfoList(nasUtil.authNASList);
                 }
 
                 /* 6: Finish */
@@ -584,29 +584,29 @@ namespace ZENRATEC.NASRegisterConsole
                 byte[] SendData = new byte[16];
      
 
-                testnas.SetPackage(ref SendData);
-                List<NasUtil.SearchConfig> StoragaConfigList = new List<NasUtil.SearchConfig>();
-                testnas.Broadcast(SendData, ref StoragaConfigList);
+                nasUtil.SetPackage(ref SendData);
+                List<NasUtil.SearchConfig> StorageConfigList = new List<NasUtil.SearchConfig>();
+                nasUtil.Broadcast(SendData, ref StorageConfigList);
 
                 int i = 0;
                 // The first output line is the number of devices that answered, printed before the
                 // table header.
-                System.Console.WriteLine("{0}",StoragaConfigList.Count);
+                System.Console.WriteLine("{0}",StorageConfigList.Count);
                 System.Console.WriteLine("IP                NAS Name      Model               Firmware");
                 
-                for (i = 0; i < StoragaConfigList.Count; i++)
+                for (i = 0; i < StorageConfigList.Count; i++)
                 {
                     // Devices whose model and firmware fail the check are still listed, marked as
                     // not supported.
-                    if (testnas.CheckFirmware(StoragaConfigList[i].modelName, StoragaConfigList[i].sfirmware))
+                    if (nasUtil.CheckFirmware(StorageConfigList[i].modelName, StorageConfigList[i].sfirmware))
                     {
                         // Columns are left-aligned to widths 16, 12 and 18 to line up with the
                         // header above.
-                        System.Console.WriteLine("{0,-16}  {1,-12}  {2,-18}  {3}", StoragaConfigList[i].IP, StoragaConfigList[i].name, StoragaConfigList[i].modelName, StoragaConfigList[i].sfirmware);
+                        System.Console.WriteLine("{0,-16}  {1,-12}  {2,-18}  {3}", StorageConfigList[i].IP, StorageConfigList[i].name, StorageConfigList[i].modelName, StorageConfigList[i].sfirmware);
                     }
                     else
                     {
-                        System.Console.WriteLine("{0,-16}  {1,-12}  {2,-18}  {3} (not support)", StoragaConfigList[i].IP, StoragaConfigList[i].name, StoragaConfigList[i].modelName, StoragaConfigList[i].sfirmware); 
+                        System.Console.WriteLine("{0,-16}  {1,-12}  {2,-18}  {3} (not support)", StorageConfigList[i].IP, StorageConfigList[i].name, StorageConfigList[i].modelName, StorageConfigList[i].sfirmware); 
                     }
 
                 }
@@ -657,11 +657,11 @@ namespace ZENRATEC.NASRegisterConsole
             }
             else if (cmdparameter == "start")
             {
-                testnas.StartService();
+                nasUtil.StartService();
             }
             else if (cmdparameter == "stop")
             {
-                testnas.StopService();
+                nasUtil.StopService();
             }
             else
             {
