@@ -31,7 +31,7 @@ namespace CalleTix
             this.timer_checkService = new System.Windows.Forms.Timer(this.components);
             this.label_checkservice = new System.Windows.Forms.Label();
             this.button_refresh = new System.Windows.Forms.Button();
-            this.checkBox_SLL = new System.Windows.Forms.CheckBox();
+            this.checkBox_SSL = new System.Windows.Forms.CheckBox();
             this.linkLabel_service = new System.Windows.Forms.LinkLabel();
             this.linkLabel1 = new System.Windows.Forms.LinkLabel();
             this.Label2 = new System.Windows.Forms.Label();
@@ -65,7 +65,7 @@ namespace CalleTix
             this.openManagementToolStripMenuItem});
             this.NASAddedMenu.Name = "NASAddedMenu";
             this.NASAddedMenu.Size = new System.Drawing.Size(178, 70);
-            this.NASAddedMenu.Opening += new System.ComponentModel.CancelEventHandler(this.contextMenuStrip1_Opening);
+            this.NASAddedMenu.Opening += new System.ComponentModel.CancelEventHandler(this.NASAddedMenu_Opening);
             // 
             // removeToolStripMenuItem
             // 
@@ -128,7 +128,7 @@ namespace CalleTix
             // 
             this.timer_checkService.Enabled = true;
             this.timer_checkService.Interval = 2000;
-            this.timer_checkService.Tick += new System.EventHandler(this.timer1_Tick);
+            this.timer_checkService.Tick += new System.EventHandler(this.timer_checkService_Tick);
             // 
             // label_checkservice
             // 
@@ -154,19 +154,19 @@ namespace CalleTix
             this.button_refresh.UseVisualStyleBackColor = true;
             this.button_refresh.Click += new System.EventHandler(this.button_refresh_Click);
             // 
-            // checkBox_SLL
+            // checkBox_SSL
             // 
-            this.checkBox_SLL.AutoSize = true;
-            this.checkBox_SLL.Font = new System.Drawing.Font("Calibri", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
-            this.checkBox_SLL.Location = new System.Drawing.Point(246, 3);
-            this.checkBox_SLL.Name = "checkBox_SLL";
-            this.checkBox_SLL.Padding = new System.Windows.Forms.Padding(0, 3, 0, 0);
-            this.checkBox_SLL.Size = new System.Drawing.Size(73, 19);
-            this.checkBox_SLL.TabIndex = 3;
-            this.checkBox_SLL.Text = "Using SSL";
-            this.checkBox_SLL.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
-            this.checkBox_SLL.UseVisualStyleBackColor = true;
-            this.checkBox_SLL.CheckedChanged += new System.EventHandler(this.checkBox_SLL_CheckedChanged);
+            this.checkBox_SSL.AutoSize = true;
+            this.checkBox_SSL.Font = new System.Drawing.Font("Calibri", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(136)));
+            this.checkBox_SSL.Location = new System.Drawing.Point(246, 3);
+            this.checkBox_SSL.Name = "checkBox_SSL";
+            this.checkBox_SSL.Padding = new System.Windows.Forms.Padding(0, 3, 0, 0);
+            this.checkBox_SSL.Size = new System.Drawing.Size(73, 19);
+            this.checkBox_SSL.TabIndex = 3;
+            this.checkBox_SSL.Text = "Using SSL";
+            this.checkBox_SSL.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageAboveText;
+            this.checkBox_SSL.UseVisualStyleBackColor = true;
+            this.checkBox_SSL.CheckedChanged += new System.EventHandler(this.checkBox_SSL_CheckedChanged);
             // 
             // linkLabel_service
             // 
@@ -276,7 +276,7 @@ namespace CalleTix
             this.flowLayoutPanel1.AutoSize = true;
             this.flowLayoutPanel1.Controls.Add(this.textBox_ip);
             this.flowLayoutPanel1.Controls.Add(this.textBox_port);
-            this.flowLayoutPanel1.Controls.Add(this.checkBox_SLL);
+            this.flowLayoutPanel1.Controls.Add(this.checkBox_SSL);
             this.flowLayoutPanel1.Controls.Add(this.button_add);
             this.flowLayoutPanel1.Location = new System.Drawing.Point(10, 96);
             this.flowLayoutPanel1.Name = "flowLayoutPanel1";
@@ -445,7 +445,7 @@ namespace CalleTix
         private System.Windows.Forms.Button button_refresh;
         private wmgCMS.WaterMarkTextBox textBox_ip;
         private wmgCMS.WaterMarkTextBox textBox_port;
-        private System.Windows.Forms.CheckBox checkBox_SLL;
+        private System.Windows.Forms.CheckBox checkBox_SSL;
         private System.Windows.Forms.LinkLabel linkLabel_service;
         private System.Windows.Forms.LinkLabel linkLabel1;
         private System.Windows.Forms.Label Label2;

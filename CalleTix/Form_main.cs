@@ -24,9 +24,7 @@ namespace CalleTix
         {
             if (m.Msg == WM_COPYDATA)
             {
-                COPYDATASTRUCT cds = new COPYDATASTRUCT();
-                Type mytype = cds.GetType();
-                cds = (COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(COPYDATASTRUCT));
+                COPYDATASTRUCT cds = (COPYDATASTRUCT)Marshal.PtrToStructure(m.LParam, typeof(COPYDATASTRUCT));
                 string myString = Marshal.PtrToStringAnsi(cds.lpData);
                 string[] newdata = new[] { "", "", myString, "", "", "false", "receive", "", "", m.WParam.ToString() };
                 ListViewItem lvi = new ListViewItem(newdata);
@@ -73,7 +71,7 @@ namespace CalleTix
 
             bool result = true;
             nasUtil = new NasUtil();
-            nasUtil.nasList = new List<NasUtil.Nas>(); ;
+            nasUtil.nasList = new List<NasUtil.Nas>();
             result = nasUtil.GetNasFromNasInfoListAll(nasUtil.nasList);
             if ((!result) || (nasUtil.nasList.Count == 0))
             {
@@ -92,7 +90,7 @@ namespace CalleTix
         public void clearTextinfo()
         {
             textBox_port.Text = "";
-            checkBox_SLL.Checked = false;
+            checkBox_SSL.Checked = false;
             textBox_ip.Text = "";
             portAutoChange = true;
         }
@@ -155,7 +153,7 @@ namespace CalleTix
 
             gPort = row.Cells[3].Value.ToString();
             gIP = row.Cells[2].Value.ToString();
-            if (row.Cells[4].Value.ToString() == "Using")
+            if (row.Cells[4].Value.ToString() == Global.sslUsing)
             {
                 gSSL = true;
             }
@@ -213,10 +211,8 @@ namespace CalleTix
         //Update the NAS list:
         public void SetListViewNASAddedValue(NasUtil nasInfo)
         {
-            int i;
             foreach (NasUtil.Nas nas in nasInfo.nasList)
             {
-                i = nasInfo.nasList.IndexOf(nas);
                 string port = Convert.ToString(nas.Port);
                 string SSLStatus;
                 if (nas.HttpsEnabled)
@@ -230,17 +226,17 @@ namespace CalleTix
 
 
                 string nas_name = "";
-                string hori_ip = "";
-                string vert_ip = "";
+                string nas_ip = "";
+                string serial_number = "";
 
-                nasUtil.GetDisplayInfo(nas, ref vert_ip, ref nas_name, ref hori_ip);
+                nasUtil.GetDisplayInfo(nas, ref serial_number, ref nas_name, ref nas_ip);
                 //update NAS_Name instead of Hostname
                 if (nas_name == null)
                 {
                     nas_name = nas.HostName;
                 }
 
-                string[] strNasAddInfo = { nas_name, nas.ModelName, hori_ip, port, SSLStatus, nas.Firmware, Global.tryConnect, nasInfo.nasList[i].Username, nas.Password, vert_ip };
+                string[] strNasAddInfo = { nas_name, nas.ModelName, nas_ip, port, SSLStatus, nas.Firmware, Global.tryConnect, nas.Username, nas.Password, serial_number };
 
                 dataGridView_NASAdded.Rows.Add(strNasAddInfo);
                 dataGridView_NASAdded.CurrentCell.Selected = false;
@@ -249,7 +245,7 @@ namespace CalleTix
             CheckNasStatus();
         }
 
-        public void contextMenuStrip1_Opening(object sender, System.ComponentModel.CancelEventArgs e)
+        public void NASAddedMenu_Opening(object sender, System.ComponentModel.CancelEventArgs e)
         {
 
         }
@@ -279,7 +275,7 @@ namespace CalleTix
                             {
                                 if (dataGridView_NASAdded.Rows[i].Cells[9].Value.ToString().Contains(c.SerialNumber))
                                 {
-                                    SaveNASList.Add(nasUtil.nasList[nasUtil.nasList.IndexOf(n)]);
+                                    SaveNASList.Add(n);
                                     break;
                                 }
                             }
@@ -307,7 +303,7 @@ namespace CalleTix
 
         private void checklogin(object o)
         {
-            NasUtil.Nas nas = o as NasUtil.Nas;;
+            NasUtil.Nas nas = o as NasUtil.Nas;
             NasUtil checknasUtil = new NasUtil();
             try {
 
@@ -365,14 +361,14 @@ namespace CalleTix
                         }
                         Invoke((MethodInvoker)(() => dataGridView_NASAdded.Rows[list].Cells[5].Value = nas.Firmware));
                             //update NASName and IP
-                            string ans_name = "";
-                        string hori_ip = "";
-                        string vert_ip = "";
-                        nasUtil.GetDisplayInfo(nas, ref vert_ip, ref ans_name, ref hori_ip);
+                            string nas_name = "";
+                        string nas_ip = "";
+                        string serial_number = "";
+                        nasUtil.GetDisplayInfo(nas, ref serial_number, ref nas_name, ref nas_ip);
                             Invoke((MethodInvoker)(() =>
                             {
-                                dataGridView_NASAdded.Rows[list].Cells[0].Value = ans_name;
-                                dataGridView_NASAdded.Rows[list].Cells[2].Value = hori_ip;
+                                dataGridView_NASAdded.Rows[list].Cells[0].Value = nas_name;
+                                dataGridView_NASAdded.Rows[list].Cells[2].Value = nas_ip;
                             }));
                         lock (thisLock)
                             {
@@ -447,7 +443,7 @@ namespace CalleTix
                 return;
             }
 
-            string[] textinfo = { "", "", textBox_ip.Text, "", textBox_port.Text, checkBox_SLL.Checked.ToString(), "main" };
+            string[] textinfo = { "", "", textBox_ip.Text, "", textBox_port.Text, checkBox_SSL.Checked.ToString(), "main" };
 
             ListViewItem lvi = new ListViewItem(textinfo);
             form_credentials formcre = new form_credentials(lvi, this);
@@ -516,12 +512,12 @@ namespace CalleTix
             }
 
             string nas_name = "";
-            string hori_ip = "";
-            string vert_ip = "";
+            string nas_ip = "";
+            string serial_number = "";
 
-            nasUtil.GetDisplayInfo(registeredNas, ref vert_ip, ref nas_name, ref hori_ip);
+            nasUtil.GetDisplayInfo(registeredNas, ref serial_number, ref nas_name, ref nas_ip);
 
-            string[] strNasAddInfo = { nas_name, registeredNas.ModelName, hori_ip, Convert.ToString(registeredNas.Port), SSLStatus, registeredNas.Firmware, Global.tryConnect, registeredNas.Username, registeredNas.Password, vert_ip };
+            string[] strNasAddInfo = { nas_name, registeredNas.ModelName, nas_ip, Convert.ToString(registeredNas.Port), SSLStatus, registeredNas.Firmware, Global.tryConnect, registeredNas.Username, registeredNas.Password, serial_number };
             dataGridView_NASAdded.Rows.Add(strNasAddInfo);
             dataGridView_NASAdded.CurrentCell.Selected = false;
             System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
@@ -541,12 +537,12 @@ namespace CalleTix
                     {
                         //Update NAS data
                         string nas_name = "";
-                        string hori_ip = "";
-                        string hori_ip1 = registeredNas.MasterIP;
-                        string hori_ip2 = "";
-                        string vert_ip = registeredNas.MasterIP;
-                        string vert_ip1 = "";
-                        string vert_ip2 = "";
+                        string nas_ip = "";
+                        string ts_ip = registeredNas.MasterIP;
+                        string other_ip = "";
+                        string master_ip = registeredNas.MasterIP;
+                        string master_name = "";
+                        string other_name = "";
 
                         string sn = "";
                         bool isMaster = false;
@@ -557,19 +553,19 @@ namespace CalleTix
                             {
                                 if ((cont.PortList[0].IsMaster) || (cont.PortList[1].IsMaster) || (cont.PortList[2].IsMaster))
                                 {
-                                    vert_ip1 = cont.Name;
+                                    master_name = cont.Name;
 
                                     isMaster = true;
                                 }
                                 else
                                 {
-                                    vert_ip2 = cont.Name;
+                                    other_name = cont.Name;
                                     isMaster = false;
                                 }
                             }
                             else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.TS)
                             {
-                                hori_ip = cont.Name;
+                                nas_name = cont.Name;
                             }
 
                             foreach (NasUtil.NasPort p in cont.PortList)
@@ -580,16 +576,16 @@ namespace CalleTix
                                     {
                                         if (isMaster)
                                         {
-                                            vert_ip = vert_ip + Environment.NewLine + p.IPv4;
+                                            master_ip = master_ip + Environment.NewLine + p.IPv4;
                                         }
                                         else
                                         {
-                                            hori_ip2 = hori_ip2 == "" ? p.IPv4 : hori_ip2 + Environment.NewLine + p.IPv4;
+                                            other_ip = other_ip == "" ? p.IPv4 : other_ip + Environment.NewLine + p.IPv4;
                                         }
                                     }
                                     else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.TS)
                                     {
-                                        hori_ip1 = hori_ip1 == "" ? p.IPv4 : hori_ip1 + Environment.NewLine + p.IPv4;
+                                        ts_ip = ts_ip == "" ? p.IPv4 : ts_ip + Environment.NewLine + p.IPv4;
                                     }
                                 }
 
@@ -598,19 +594,18 @@ namespace CalleTix
                         }
                         if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.ES)
                         {
-                            nas_name = vert_ip1 + Environment.NewLine + Environment.NewLine + vert_ip2;
-                            hori_ip = vert_ip + Environment.NewLine + hori_ip2;
+                            nas_name = master_name + Environment.NewLine + Environment.NewLine + other_name;
+                            nas_ip = master_ip + Environment.NewLine + other_ip;
                         }
                         else if (registeredNas.ProductType == NasUtil.Nas.EnumProductType.TS)
                         {
-                            nas_name = hori_ip;
-                            hori_ip = hori_ip1;
+                            nas_ip = ts_ip;
                         }
 
 
                         dataGridView_NASAdded.Rows[i].Cells[1].Value = registeredNas.ModelName;
                         dataGridView_NASAdded.Rows[i].Cells[0].Value = nas_name;
-                        dataGridView_NASAdded.Rows[i].Cells[2].Value = hori_ip;
+                        dataGridView_NASAdded.Rows[i].Cells[2].Value = nas_ip;
                         dataGridView_NASAdded.Rows[i].Cells[3].Value = Convert.ToString(registeredNas.Port);
                         if (registeredNas.HttpsEnabled == false)
                         {
@@ -647,10 +642,9 @@ namespace CalleTix
 
         }
 
-        private void timer1_Tick(object sender, EventArgs e)
+        private void timer_checkService_Tick(object sender, EventArgs e)
         {
-            string returnrst = null;
-            returnrst = checkservice();
+            string returnrst = checkservice();
             if (returnrst == "Running")
             {
                 pictureBox_checkservice.Image = global::CalleTix.Properties.Resources.green_light;
@@ -715,7 +709,7 @@ namespace CalleTix
             bool result = true;
 
             nasUtil = new NasUtil();
-            nasUtil.nasList = new List<NasUtil.Nas>(); ;
+            nasUtil.nasList = new List<NasUtil.Nas>();
             result = nasUtil.GetNasFromNasInfoListAll(nasUtil.nasList);
             if ((!result) || (nasUtil.nasList.Count == 0))
             {
@@ -735,11 +729,11 @@ namespace CalleTix
         }
 
 
-        private void checkBox_SLL_CheckedChanged(object sender, EventArgs e)
+        private void checkBox_SSL_CheckedChanged(object sender, EventArgs e)
         {
             if (portAutoChange == true)
             {
-                if (checkBox_SLL.Checked == true)
+                if (checkBox_SSL.Checked == true)
                 {
                     textBox_port.Text = "443";
                 }
@@ -755,7 +749,7 @@ namespace CalleTix
 
             if (portAutoChange == true)
             {
-                if (checkBox_SLL.Checked == true)
+                if (checkBox_SSL.Checked == true)
                 {
                     textBox_port.Text = "443";
                 }

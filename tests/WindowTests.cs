@@ -57,7 +57,7 @@ namespace ZENRATEC.Tests
             {
                 var ip = window.Control<TextBox>("textBox_ip");
                 var port = window.Control<TextBox>("textBox_port");
-                var ssl = window.Control<CheckBox>("checkBox_SLL");
+                var ssl = window.Control<CheckBox>("checkBox_SSL");
                 var add = window.Control<Button>("button_add");
                 window.On(() => ip.Text = "127.0.0");
                 Assert.False(window.On(() => add.Enabled));
